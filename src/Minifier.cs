@@ -1,0 +1,19 @@
+using System;
+
+public class Minifier {
+    /// <summary>
+    /// The exit code is not checked. A failed run shows only as a missing or stale output file when
+    /// it is read back.
+    /// </summary>
+    public static void MinJS( String in_path, String out_path ) {
+        Console.WriteLine( "created "+ out_path +" ..." );
+        System.Diagnostics.Process process = new System.Diagnostics.Process();
+        process.StartInfo.FileName = "jsmin.exe";
+        // Paths are quoted so that spaces survive; -clobber overwrites the output.
+        process.StartInfo.Arguments = "\""+ in_path +"\" -o \""+ out_path +"\" -clobber";
+        process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+        process.StartInfo.CreateNoWindow = true;
+        process.Start();
+        process.WaitForExit();
+    }
+}
