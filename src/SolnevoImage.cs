@@ -68,9 +68,7 @@ public class SolnevoImage : ISolnevoImage
 
     public bool Verify()
     {
-        // 0x1d3 is 467 pages; at 256 bytes per page that is 119552 bytes, not the 119808 in the
-        // message.
-        if (PageCount > 0x1d3)//maximum possible # of pages
+        if (PageCount > 0x1d4)//maximum possible # of pages
         {
             Console.WriteLine("exceeds 119808 bytes!");
             return false;

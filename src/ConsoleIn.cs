@@ -1,0 +1,7 @@
+using System;
+
+public class ConsoleIn {
+    public static String GetStringInput() {
+        return Console.ReadLine();
+    }
+}
