@@ -2,8 +2,7 @@ using System;
 
 public class Minifier {
     /// <summary>
-    /// The exit code is not checked. A failed run shows only as a missing or stale output file when
-    /// it is read back.
+    /// A failed run throws, so a stale output file is never read back as the result.
     /// </summary>
     public static void MinJS( String in_path, String out_path ) {
         Console.WriteLine( "created "+ out_path +" ..." );
@@ -15,5 +14,6 @@ public class Minifier {
         process.StartInfo.CreateNoWindow = true;
         process.Start();
         process.WaitForExit();
+        if( process.ExitCode != 0 ) throw new Exception( "jsmin.exe failed on "+ in_path );
     }
 }

@@ -59,15 +59,20 @@ public class Source {
     return code_min.Length;
   }
 
+  public void SetCode( String code ) {
+    this.code = code;
+  }
+
   public void Replace( String search, String update ) {
     code = code.Replace( search, update );
   }
   
   /// <summary>
-  /// Retries with no limit, so a persistent failure, such as a missing jsmin.exe, loops forever.
+  /// Tries three times, then lets a persistent failure, such as a missing jsmin.exe, through.
   /// The minifier shares one temp file, so two calls must not run at once.
   /// </summary>
   public void Minify() {
+    int tries = 0;
     while( true ) {
       try {
         Writer.WriteText( code, "temp-min.js" );
@@ -75,6 +80,7 @@ public class Source {
         code_min = Reader.ReadText( path_min );
         System.IO.File.Delete( "temp-min.js" );
       } catch {
+        if( ++tries == 3 ) throw;
         Console.WriteLine( "retrying "+ path_min );
         continue;
       }

@@ -36,24 +36,32 @@ public class WebUI {
 		sources.Get("Classes-0.js").Replace( "/*version*/\"x.x.x\"", "\"" + version + "\"" );
 		sources.Get("Classes-0.js").Minify();
 
-    // The sizes and addresses written here come from the first minify pass. For Classes-0 that is
-    // the second pass, but the a1 to a3 files are minified again below, so if their sizes change,
-    // the addresses written into them can be stale.
-    for( int i = 0; i < sources.Size(); i++ ) {
-      String name = sources.GetIdx(i).GetName();
-		  sources.Get("Classes-a1.js").Replace( "/*"+name+"|size*/0", sources.Get( name ).GetMinSize()+"" );
-		  sources.Get("Classes-a1.js").Replace( "/*"+name+"|addr*/0", sources.GetAddr( name )+"" );
+    // Filling in the sizes and addresses lengthens the a1 to a3 files, so it is done again on their
+    // unfilled code until the sizes written into them are those of their final minify.
+    Source a1 = sources.Get("Classes-a1.js"), a2 = sources.Get("Classes-a2.js"), a3 = sources.Get("Classes-a3.js");
+    String[] codes = { a1.GetCode(), a2.GetCode(), a3.GetCode() };
+    String sizes;
+    do {
+      sizes = a1.GetMinSize() +"|"+ a2.GetMinSize() +"|"+ a3.GetMinSize();
+      a1.SetCode( codes[0] );
+      a2.SetCode( codes[1] );
+      a3.SetCode( codes[2] );
+      for( int i = 0; i < sources.Size(); i++ ) {
+        String name = sources.GetIdx(i).GetName();
+			  sources.Get("Classes-a1.js").Replace( "/*"+name+"|size*/0", sources.Get( name ).GetMinSize()+"" );
+			  sources.Get("Classes-a1.js").Replace( "/*"+name+"|addr*/0", sources.GetAddr( name )+"" );
       
-		  sources.Get("Classes-a2.js").Replace( "/*"+name+"|size*/0", sources.Get( name ).GetMinSize()+"" );
-		  sources.Get("Classes-a2.js").Replace( "/*"+name+"|addr*/0", sources.GetAddr( name )+"" );
+			  sources.Get("Classes-a2.js").Replace( "/*"+name+"|size*/0", sources.Get( name ).GetMinSize()+"" );
+			  sources.Get("Classes-a2.js").Replace( "/*"+name+"|addr*/0", sources.GetAddr( name )+"" );
       
-		  sources.Get("Classes-a3.js").Replace( "/*"+name+"|size*/0", sources.Get( name ).GetMinSize()+"" );
-		  sources.Get("Classes-a3.js").Replace( "/*"+name+"|addr*/0", sources.GetAddr( name )+"" );
-    }
+			  sources.Get("Classes-a3.js").Replace( "/*"+name+"|size*/0", sources.Get( name ).GetMinSize()+"" );
+			  sources.Get("Classes-a3.js").Replace( "/*"+name+"|addr*/0", sources.GetAddr( name )+"" );
+      }
 
-		sources.Get("Classes-a1.js").Minify();
-		sources.Get("Classes-a2.js").Minify();
-		sources.Get("Classes-a3.js").Minify();
+			sources.Get("Classes-a1.js").Minify();
+			sources.Get("Classes-a2.js").Minify();
+			sources.Get("Classes-a3.js").Minify();
+    } while( !sizes.Equals( a1.GetMinSize() +"|"+ a2.GetMinSize() +"|"+ a3.GetMinSize() ) );
 
 		// The three files each get a fixed 1000-byte slot in GetPaddedSize, so anything longer
 		// would overflow into the next source.

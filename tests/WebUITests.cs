@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 public class WebUITests : IDisposable {
@@ -65,7 +66,16 @@ public class WebUITests : IDisposable {
                 found++;
             }
         }
-        Assert.Equal( 4, found );
+        Assert.Equal( 6, found );
+    }
+
+    [Fact]
+    public void WebUIFailsWhenTheMinifierFails() {
+        BuildExample();
+        File.AppendAllText( "webui/src/Main.js", "function (" );
+        Assert.True( Task.Run( () => Files.Run( 1, "webui", "webui/", "sources.txt", "1.2.3", "Robot" ) ).Wait( 60000 ) );
+        Environment.SetEnvironmentVariable( "PATH", path );
+        Assert.True( Task.Run( () => Files.Run( 1, "webui", "webui/", "sources.txt", "1.2.3", "Robot" ) ).Wait( 60000 ) );
     }
 
     [Fact]
