@@ -21,20 +21,20 @@ public class Config {
 
 			// A bare key maps to null and is not added to keys, so ToString never lists it.
 			if( line.IndexOf('|') == -1 ) {
-				String var = line.ToLower().Trim();
+				String key = line.ToLower().Trim();
 				// Dictionary.Add throws on duplicate keys, so a key repeated in the file fails the
 				// load.
-				map.Add( var, null );
+				map.Add( key, null );
 			} else {
-				String var = line.Split('|')[0].ToLower().Trim();
+				String key = line.Split('|')[0].ToLower().Trim();
 				// Any text after a second '|' is ignored.
 				String val = line.Split('|')[1].Trim();
                 if( val.Equals( "?" ) ) {
-				    Console.Write( var +": " );
+				    Console.Write( key +": " );
                     val = ConsoleIn.GetStringInput();
                 }
-				map.Add( var, val );
-                keys.Add( var );
+				map.Add( key, val );
+                keys.Add( key );
             }
 		}
 	}

@@ -90,7 +90,7 @@ public class SolnevoImage : ISolnevoImage
     private ushort ParseVersion(string ver)
     {
         const int maxmajor = 255;
-        const int maxmin = 9;
+        const int maxminor = 9;
         const int maxrev = 9;
 
         // Needs at least three dot-separated numbers, or indexing and Int32.Parse throw; parts
@@ -101,7 +101,7 @@ public class SolnevoImage : ISolnevoImage
         int rev = Int32.Parse(words[2]);
 
         // Negative parts pass these checks.
-        if (major > maxmajor || minor > maxmin || rev > maxrev)
+        if (major > maxmajor || minor > maxminor || rev > maxrev)
             throw new Exception("incorrect version format: " + ver);
 
         // Packs major into the high byte, minor into bits 4-7 and rev into bits 0-3; "2.3.1" gives

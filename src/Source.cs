@@ -104,11 +104,11 @@ public class Source {
     return large+100;
   }
 
-  private String BuildMinName( String path ) {
-    int index = path.IndexOf( '.' );
+  private String BuildMinName( String name ) {
+    int index = name.IndexOf( '.' );
     if( index == -1 ) return null;
-    String head = path.Substring( 0, index );
-    String foot = path.Substring( index+1 );
+    String head = name.Substring( 0, index );
+    String foot = name.Substring( index+1 );
     return head +"-min."+ foot;
   }
 

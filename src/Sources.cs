@@ -24,8 +24,7 @@ public class Sources {
 	/// </summary>
 	private int Find( String name ) {
 		for( int i = 0; i < sources.Length; i++ ) {
-			String path = sources[i].GetName();
-			if( path.Equals( name ) )
+			if( sources[i].GetName().Equals( name ) )
 				return i;
 		}
 		Console.WriteLine( "Source Not Found: "+ name );
