@@ -106,8 +106,7 @@ public class SolnevoImage : ISolnevoImage
 
         // Packs major into the high byte, minor into bits 4-7 and rev into bits 0-3; "2.3.1" gives
         // 0x0231 (561). Minor and rev are capped at 9, below the nibble limit of 15.
-        ushort compiled = (ushort)((major << 8) | (minor << 4) | rev);
-        return compiled;
+        return (ushort)((major << 8) | (minor << 4) | rev);
     }
 
     private Hex[] GetPage(int index)

@@ -30,8 +30,7 @@ public class SolnevoProg : ISolnevoProg {
             cksum[i] = solnevoImg.GetPageCksum( i );
             byte[] page = Hex.ByteArray( page_data );
             // Any failed write aborts at once; pages already written stay as they are.
-            bool res = api.WriteEeprom( addrs + (i*256), page );
-            if( res == false ) throw new Exception( "http response error" );
+            if( !api.WriteEeprom( addrs + (i*256), page ) ) throw new Exception( "http response error" );
         }
         // Header words: page count, app id, pcb id, version, flags, then two zero bytes. All are
         // 16-bit big-endian.

@@ -10,8 +10,7 @@ public class WebUI {
       int subsize = len > 256 ? 256 : len;
       byte[] bytes = new byte[subsize];
       for( int i = 0; i < subsize; i++ ) bytes[i] = 0;
-      bool res = api.WriteEeprom( addrs, bytes );
-      if( !res ) throw new Exception("http response error" );
+      if( !api.WriteEeprom( addrs, bytes ) ) throw new Exception("http response error" );
       len = len-subsize;
       addrs = addrs+subsize;
     }
